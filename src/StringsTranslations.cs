@@ -59,7 +59,7 @@ public static class StringsTranslations
         // keys.
         var paths = new List<string>
         {
-            $"{Custom.RootFolderDirectory()}{seperator}text{seperator}text_rus{seperator}strings.txt".ToLowerInvariant()
+            $"{Custom.RootFolderDirectory()}{seperator}text{seperator}text_rus{seperator}strings.txt"
         };
 
         foreach (var path in Directory.GetFiles($@"{ModManager.ActiveMods.Find(x => x.id == Plugin.ID || x.id == "brt").path}{seperator}text{seperator}text_rus{seperator}strings-sorted"))
@@ -71,7 +71,7 @@ public static class StringsTranslations
                 string name = Path.GetFileName(path).Substring(8, Path.GetFileName(path).Length - "strings-.txt".Length);
                 if (Plugin.ShouldMerge(name))
                 {
-                    paths.Add(path.ToLowerInvariant());
+                    paths.Add(path);
                 }
             }
         }
@@ -90,11 +90,10 @@ public static class StringsTranslations
             string[] array = Regex.Split(pathwithXOR, "\r\n");
             for (int j = 0; j < array.Length; j++)
             {
-                // Cuts off a trailing "///" comment, but splitting on '/' also cuts off any text
-                // after a single slash within the line.
+                // Cuts off a trailing "///" comment; a single slash within the line stays.
                 if (array[j].Contains("///"))
                 {
-                    array[j] = array[j].Split('/')[0];
+                    array[j] = array[j].Substring(0, array[j].IndexOf("///"));
                     array[j] = array[j].TrimEnd();
                 }
                 var keyValue = array[j].Split('|');
