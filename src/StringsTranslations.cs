@@ -31,12 +31,12 @@ public static class StringsTranslations
     {
         if (self.currentLanguage == InGameTranslator.LanguageID.Russian)
         {
-            var pathso = ShortStringsFilePaths();
+            var paths = ShortStringsFilePaths();
             // If the game's own Russian strings.txt is missing, nothing is loaded, not even the
             // mod's sorted files.
-            if (!File.Exists(pathso[0])) return;
+            if (!File.Exists(paths[0])) return;
 
-            LoadShortStrings(self, pathso);
+            LoadShortStrings(self, paths);
         }
         else orig(self);
     }
@@ -54,15 +54,15 @@ public static class StringsTranslations
 
     private static string[] ShortStringsFilePaths()
     {
-        string seperator = Path.DirectorySeparatorChar.ToString();
+        string separator = Path.DirectorySeparatorChar.ToString();
         // The game's base file comes first so the mod's files, loaded after it, overwrite matching
         // keys.
         var paths = new List<string>
         {
-            $"{Custom.RootFolderDirectory()}{seperator}text{seperator}text_rus{seperator}strings.txt"
+            $"{Custom.RootFolderDirectory()}{separator}text{separator}text_rus{separator}strings.txt"
         };
 
-        foreach (var path in Directory.GetFiles($@"{ModManager.ActiveMods.Find(x => x.id == Plugin.ID || x.id == "brt").path}{seperator}text{seperator}text_rus{seperator}strings-sorted"))
+        foreach (var path in Directory.GetFiles($@"{ModManager.ActiveMods.Find(x => x.id == Plugin.ID || x.id == "brt").path}{separator}text{separator}text_rus{separator}strings-sorted"))
         {
             if (File.Exists(path))
             {
@@ -83,20 +83,20 @@ public static class StringsTranslations
     {
         for (int f = 0; f < paths.Length; f++)
         {
-            var pathwithXOR = File.ReadAllText(paths[f], Encoding.UTF8);
+            var text = File.ReadAllText(paths[f], Encoding.UTF8);
             // A leading '1' marks xor-encoded content; otherwise the first marker character is
             // dropped and the rest is used as is.
-            pathwithXOR = (pathwithXOR[0] == '1') ? Custom.xorEncrypt(pathwithXOR, 12467) : pathwithXOR.Remove(0, 1);
-            string[] array = Regex.Split(pathwithXOR, "\r\n");
-            for (int j = 0; j < array.Length; j++)
+            text = (text[0] == '1') ? Custom.xorEncrypt(text, 12467) : text.Remove(0, 1);
+            string[] lines = Regex.Split(text, "\r\n");
+            for (int j = 0; j < lines.Length; j++)
             {
                 // Cuts off a trailing "///" comment; a single slash within the line stays.
-                if (array[j].Contains("///"))
+                if (lines[j].Contains("///"))
                 {
-                    array[j] = array[j].Substring(0, array[j].IndexOf("///"));
-                    array[j] = array[j].TrimEnd();
+                    lines[j] = lines[j].Substring(0, lines[j].IndexOf("///"));
+                    lines[j] = lines[j].TrimEnd();
                 }
-                var keyValue = array[j].Split('|');
+                var keyValue = lines[j].Split('|');
                 // Lines without a "|" or with an empty value are skipped, so the previous
                 // translation stays in place.
                 if (keyValue.Length >= 2 && !string.IsNullOrEmpty(keyValue[1]))
