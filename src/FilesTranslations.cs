@@ -20,13 +20,13 @@ public static class FilesTranslations
 
         string res = orig(path, skipMergedMods);
 
-        string Separator = Path.DirectorySeparatorChar.ToString();
+        string separator = Path.DirectorySeparatorChar.ToString();
         
         // Any resolved path containing "content" is first looked up in msc/content under the
         // dating-sim setting, before the per-folder search.
-        if ((res.ToLowerInvariant().Contains("content") && Plugin.ShouldMerge("datingSim")))
+        if (res.ToLowerInvariant().Contains("content") && Plugin.ShouldMerge("datingSim"))
         {
-            var place = $"{Plugin.ModifiedFilesPath()}{Separator}msc{Separator}content{Separator}{Path.GetFileName(res)}";
+            var place = $"{Plugin.ModifiedFilesPath()}{separator}msc{separator}content{separator}{Path.GetFileName(res)}";
 
             place = place.Replace('/', Path.DirectorySeparatorChar);
             if (File.Exists(place)) return place;
