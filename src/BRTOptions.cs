@@ -57,12 +57,12 @@ public class BRTOptions : OptionInterface
         // 2 units higher to line up with the box.
         for (int i = 0; i < configs.Length; i++)
         {
-            OpCheckBox config = new OpCheckBox(configs[i], new(40f, 510f - i * 40f))
+            OpCheckBox checkBox = new OpCheckBox(configs[i], new(40f, 510f - i * 40f))
             {
                 description = configs[i].info.description
             };
             OpLabel label = new(new(80f, 512f - i * 40f), default, (string)configs[i].info.Tags[0], FLabelAlignment.Left);
-            Tabs[0].AddItems(config, label);
+            Tabs[0].AddItems(checkBox, label);
         }
     }
 }
